@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.JustTrace.Icons;
+using Telerik.JustTrace.AutoUpdates.New;
 
 namespace Telerik.JustTrace.AutoUpdates
 {

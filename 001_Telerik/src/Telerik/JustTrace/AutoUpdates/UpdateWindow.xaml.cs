@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Documents;
 using System.ComponentModel;
+using Telerik.JustTrace.AutoUpdates.New;
 namespace Telerik.JustTrace.AutoUpdates
 {
     /// <summary>
@@ -66,7 +67,7 @@ namespace Telerik.JustTrace.AutoUpdates
             set { SetValue(ReleaseNotesProperty, value); }
         }
 
-        public static readonly DependencyProperty IncludeInternalBuildsWhenUpdateProperty = DependencyProperty.Register("IncludeInternalBuildsWhenUpdate", typeof(bool), typeof(UpdateWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty IncludeInternalBuildsWhenUpdateProperty = DependencyProperty.Register("IncludeInternalBuildsWhenUpdate", typeof(bool), typeof(UpdateWindow), new UIPropertyMetadata(false));
 
         public bool IncludeInternalBuildsWhenUpdate
         {

@@ -3,7 +3,11 @@ using System.ComponentModel;
 namespace Telerik.JustTrace.AutoUpdates.New
 {
   using System;
+  using System.Collections.Generic;
+  using System.Linq;
   using System.Windows;
+  using System.Windows.Controls;
+  using System.Windows.Documents;
   using System.Windows.Threading;
   using System.Threading;
  
@@ -22,6 +26,63 @@ namespace Telerik.JustTrace.AutoUpdates.New
     protected Updater()
     {
       this.updatesService = UpdatesServiceClientFactory.CreateNew();
+    }
+
+    public static Updater CreateNew()
+    {
+      return new Updater();
+    }
+
+    /// <summary>
+    /// Runs Singleton's check for the check dialog: window is the dialog, checkControl the
+    /// UpdateCheckInProgressControl in it. With versions found the dialog closes and the update
+    /// window opens for them, owned by the dialog's owner; with none, and reportNoUpdates set, the
+    /// dialog says so.
+    /// </summary>
+    public static void CheckForUpdatesAsync(Window window, ContentControl checkControl, bool discardLastCheck, bool reportNoUpdates)
+    {
+      EventHandler<EndCheckEventArgs> finished = null;
+      finished = (sender, e) =>
+        {
+          Singleton.Finished -= finished;
+          if (e.Versions != null && e.Versions.Length > 0)
+          {
+            var updateWindowHost = new UpdateWindowHost(e.Versions) { Owner = window.Owner };
+            window.Close();
+            updateWindowHost.Show();
+          }
+          else if (reportNoUpdates)
+          {
+            var control = (UpdateCheckInProgressControl)checkControl;
+            control.TextMessage = "No updates are available.";
+            control.ShowWaitingIndicator = false;
+          }
+        };
+      Singleton.Finished += finished;
+      Singleton.CheckForUpdatesAsync(discardLastCheck);
+    }
+
+    /// <summary>
+    /// Each version's number, date and notes, newest first.
+    /// </summary>
+    public static FlowDocument GenerateReleaseNotesDocument(IEnumerable<Entities.ToolVersion> versions)
+    {
+      var document = new FlowDocument();
+      foreach (var version in versions.OrderByDescending(x => x.Date))
+      {
+        document.Blocks.Add(new Paragraph(new Bold(new Run(version.Version + " (" + version.Date.ToShortDateString() + ")"))));
+        document.Blocks.Add(new Paragraph(new Run(version.ReleaseNotes)));
+      }
+      return document;
+    }
+
+    /// <summary>
+    /// The download of the given version for these credentials; null when the service refuses
+    /// them.
+    /// </summary>
+    public VersionInfo GetLatestVersionInfo(UserCredentials credentials, string version, bool canAccessAmazon)
+    {
+      return this.updatesService.GetLatestVersionUrl(credentials, version, canAccessAmazon);
     }
 
     public event PropertyChangedEventHandler PropertyChanged;

@@ -27,6 +27,7 @@ namespace Telerik.JustTrace.AutoUpdates.New
             Entities.ToolVersion toolToInstall = versions.OrderByDescending(x => x.Date).FirstOrDefault();
             this.updateWindow.Updater = Updater.CreateNew();
             this.updateWindow.LatestVersion = toolToInstall.Version;
+            this.updateWindow.CloseRequest += (sender, e) => this.Close();
         }
 
         protected override void OnClosed(EventArgs e)

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Tests
+{
+    public class MessageCompilerTests
+    {
+        static readonly string Compiler = Path.Combine(Tests.Exe.Folder, "Telerik.JustTrace.MessageCompiler.exe");
+        static readonly string Manifest = Path.Combine(Exe.Folder, "Data", "sample.man");
+
+        [Fact]
+        public void CompilesManifestToMof()
+        {
+            var output = Path.GetTempFileName();
+            int exitCode;
+            Exe.Run(Compiler, "\"" + Manifest + "\" \"" + output + "\"", out exitCode);
+            var mof = File.ReadAllText(output);
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("[dynamic: ToInstance, Description(\"SampleProvider\"), guid(\"{6B1A4C1E-2F0D-4C55-9A57-0E6C2B7D3A11}\"), locale(\"MS\\\\0x409\")]\r\nclass SampleProvider : EventTrace", mof);
+            Assert.Contains("EventVersion(0), DisplayName(\"Call\")]\r\nclass Call_V0 : SampleProvider", mof);
+            Assert.Contains("EventVersion(0), DisplayName(\"Load\")]\r\nclass Load_V0 : SampleProvider", mof);
+            Assert.Contains("[dynamic: ToInstance, Description(\"CallEnter\"), EventType(10), EventTypeName(\"CallEnterEvent\")]\r\nclass CallEnter_V0 : Call_V0", mof);
+            Assert.Contains("[WmiDataId(1), Description(\"Method\"), StringTermination(\"NullTerminated\"), format(\"w\"), read] string Method;", mof);
+            Assert.Contains("[WmiDataId(2), Description(\"Depth\"), read] sint32 Depth;", mof);
+            Assert.Contains("class LoadDone_V0 : Load_V0", mof);
+            Assert.Contains("[WmiDataId(1), Description(\"ImageLength\"), read] uint32 ImageLength;", mof);
+            Assert.Contains("[WmiDataId(2), Description(\"Image\"), read, WmiSizeIs(\"ImageLength\")] uint8 Image[];", mof);
+        }
+
+        [Fact]
+        public void TemplateWithoutEventIsReportedAndExitsNormally()
+        {
+            XNamespace ns = "http://schemas.microsoft.com/win/2004/08/events";
+            var manifest = XDocument.Load(Manifest);
+            manifest.Descendants(ns + "event").Last().Remove();
+            var input = Path.GetTempFileName();
+            manifest.Save(input);
+
+            int exitCode;
+            var printed = Exe.Run(Compiler, "\"" + input + "\" \"" + Path.GetTempFileName() + "\"", out exitCode);
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("System.InvalidOperationException", printed);
+        }
+    }
+}
