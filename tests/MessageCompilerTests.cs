@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -8,7 +7,7 @@ namespace Tests
 {
     public class MessageCompilerTests
     {
-        static readonly string Compiler = Path.Combine(Tests.Exe.Folder, "Telerik.JustTrace.MessageCompiler.exe");
+        static readonly string Compiler = Path.Combine(Exe.Folder, "Telerik.JustTrace.MessageCompiler.exe");
         static readonly string Manifest = Path.Combine(Exe.Folder, "Data", "sample.man");
 
         [Fact]
