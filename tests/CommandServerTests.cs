@@ -42,6 +42,8 @@ namespace Tests
 			const string Clsid = @"CLSID\{8A684259-AD8E-4C84-B319-00EF337879FF}";
 			const string TypeLib = @"TypeLib\{41FF2E02-5ED6-499D-99EF-226E6AD55CAF}";
 			const string Interface = @"Interface\{D71D9B9F-95D0-4D2D-BAF1-D6E3974F53EA}";
+			const string SamplingInterface = @"Interface\{D71D9B9F-95D0-4D2D-BAF2-D6E3974F53EA}";
+			const string MemoryInterface = @"Interface\{D71D9B9F-95D0-4D2D-BAF3-D6E3974F53EA}";
 			int exitCode;
 
 			Exe.Run(exe, "/reg", out exitCode);
@@ -53,6 +55,8 @@ namespace Tests
 			Assert.Equal("Telerik.JustTrace.CommandServer", Value(TypeLib + @"\1.0"));
 			Assert.Equal("IPerformaceCommandServer", Value(Interface));
 			Assert.Equal("{41FF2E02-5ED6-499D-99EF-226E6AD55CAF}", Value(Interface + @"\TypeLib"));
+			Assert.Equal("ISamplingCommandServer", Value(SamplingInterface));
+			Assert.Equal("IMemoryCommandServer", Value(MemoryInterface));
 
 			Exe.Run(exe, "/UNREG", out exitCode);
 			Assert.Equal(0, exitCode);
@@ -61,6 +65,8 @@ namespace Tests
 			Assert.False(Exists(@"AppID\{8A684259-AD8E-4C84-B319-00EF337879FF}"));
 			Assert.False(Exists(TypeLib));
 			Assert.False(Exists(Interface));
+			Assert.False(Exists(SamplingInterface));
+			Assert.False(Exists(MemoryInterface));
 		}
 
 		[Fact]

@@ -173,13 +173,16 @@ namespace Telerik.JustTrace.CommandServer
 
 			}
 
-			try
+			foreach (var ti in t.GetInterfaces())
 			{
-				Registry.ClassesRoot.DeleteSubKeyTree(string.Format("Interface\\{0}", GetTypeGuid(typeof(IPerformaceCommandServer))));
-			}
-			catch (ArgumentException)
-			{
+				try
+				{
+					Registry.ClassesRoot.DeleteSubKeyTree(string.Format("Interface\\{0}", GetTypeGuid(ti)));
+				}
+				catch (ArgumentException)
+				{
 
+				}
 			}
 
 			try
