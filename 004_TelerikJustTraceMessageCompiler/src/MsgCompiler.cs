@@ -65,15 +65,16 @@ namespace Telerik.JustTrace.MessageCompiler
                             // The WmiDataId number is the element's first child text with its
                             // first character dropped after trimming; for example a text of "#3"
                             // gives 3.
-                            properties.AppendLine(string.Format("{0} {1} {2}{3};", string.Format("[WmiDataId({0}), Description(\"{1}\"), {2}read{3}]", prop.FirstNode.ToString().Trim().Substring(1), prop.Name.LocalName, correspondingType.Equals("string") ? "StringTermination(\"NullTerminated\"), format(\"w\"), " : string.Empty, isBaseArray ? string.Format(", WmiSizeIs(\"{0}Length\")", prop.Name.LocalName) : string.Empty), correspondingType, prop.Name.LocalName, isBaseArray ? "[]" : string.Empty));
+                            properties.AppendLine(string.Format("{0} {1} {2}{3};", string.Format("[WmiDataId({0}), Description(\"{1}\"), {2}read{3}]", prop.FirstNode.ToString().Trim().Substring(1), prop.Name.LocalName, (correspondingType.Equals("string") ? "StringTermination(\"NullTerminated\"), format(\"w\"), " : string.Empty) + GetQualifiers(inType), isBaseArray ? string.Format(", WmiSizeIs(\"{0}Length\")", prop.Name.LocalName) : string.Empty), correspondingType, prop.Name.LocalName, isBaseArray ? "[]" : string.Empty));
                         }
                         // Each template needs at least one event that references it, and that
-                        // event's opcode and task must be declared in the same provider, or First
-                        // throws.
-                        var xmlEvent                           = events.Where(e => e.Attribute("template").Value.Equals(templ.Attribute("tid").Value)).First();
-                        var xmlEventOpCode                     = opcodes.Where(o => o.Attribute("name").Value.Equals(xmlEvent.Attribute("opcode").Value)).First();
+                        // event's task, and its opcode where it names one, must be declared in the
+                        // same provider, or First throws. An event with no opcode has the default
+                        // one, win:Info, whose value is 0.
+                        var xmlEvent                           = events.Where(e => templ.Attribute("tid").Value.Equals((string)e.Attribute("template"))).First();
+                        var xmlEventOpCode                     = xmlEvent.Attribute("opcode") == null ? null : opcodes.Where(o => o.Attribute("name").Value.Equals(xmlEvent.Attribute("opcode").Value)).First();
                         var xmlTask                           = tasks.Where(tsk => tsk.Attribute("name").Value.Equals(xmlEvent.Attribute("task").Value)).First();
-                        writer.WriteLine(string.Format(formatBaseClass, string.Format("[dynamic: ToInstance, Description(\"{0}\"), EventType({1}), EventTypeName(\"{2}\")]", templ.Attribute("tid").Value, xmlEventOpCode.Attribute("value").Value, xmlEvent.Attribute("symbol").Value), templ.Attribute("tid").Value + "_V0", xmlTask.Attribute("name").Value + "_V0", '{', properties, '}'));
+                        writer.WriteLine(string.Format(formatBaseClass, string.Format("[dynamic: ToInstance, Description(\"{0}\"), EventType({1}), EventTypeName(\"{2}\")]", templ.Attribute("tid").Value, xmlEventOpCode == null ? "0" : xmlEventOpCode.Attribute("value").Value, xmlEvent.Attribute("symbol").Value), templ.Attribute("tid").Value + "_V0", xmlTask.Attribute("name").Value + "_V0", '{', properties, '}'));
                     }
                 }
             }
@@ -141,13 +142,14 @@ namespace Telerik.JustTrace.MessageCompiler
             }
             else if (type.Equals("win:GUID"))
             {
-                // Types mapped to an empty string produce a field with no type name in the output,
+                // GUID and SID fields are objects that GetQualifiers' extension names. SYSTEMTIME
+                // maps to an empty string, which gives a field with no type name in the output,
                 // and unlisted types give null, which makes the binary test above throw.
-                result = "";
+                result = "object";
             }
             else if (type.Equals("win:Pointer"))
             {
-                result = "";
+                result = "uint32";
             }
             else if (type.Equals("win:FILETIME"))
             {
@@ -159,18 +161,39 @@ namespace Telerik.JustTrace.MessageCompiler
             }
             else if (type.Equals("win:SID"))
             {
-                result = "";
+                result = "object";
+            }
+            else if (type.Equals("win:HexInt8"))
+            {
+                result = "uint8";
+            }
+            else if (type.Equals("win:HexInt16"))
+            {
+                result = "uint16";
             }
             else if (type.Equals("win:HexInt32"))
             {
-                result = "";
+                result = "uint32";
             }
             else if (type.Equals("win:HexInt64"))
             {
-                result = "";
+                result = "uint64";
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Qualifiers that tell a reader how to take a field of the given type: the extension of an
+        /// object, a pointer whose size is the event's own, or an integer shown in hex.
+        /// </summary>
+        private static string GetQualifiers(string type)
+        {
+            return type.Equals("win:GUID") ? "extension(\"Guid\"), "
+                 : type.Equals("win:SID") ? "extension(\"Sid\"), "
+                 : type.Equals("win:Pointer") ? "pointer, "
+                 : type.StartsWith("win:HexInt") ? "format(\"x\"), "
+                 : string.Empty;
         }
     }
 }
