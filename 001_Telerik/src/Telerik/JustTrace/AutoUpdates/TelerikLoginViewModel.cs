@@ -267,10 +267,12 @@ namespace Telerik.JustTrace.AutoUpdates
         SecurityIdentifier sid = _currentIdentity.User;
         string sSID = string.Format("LDAP://<SID={0}>", sid);
 
-        DirectoryEntry entry = new DirectoryEntry(sSID, null, null, AuthenticationTypes.Secure);
-        // A missing mail attribute makes Value null. The ToString call then throws, and the catch
-        // returns an empty string, as it does for any other failure such as having no domain.
-        strEmailAdr = entry.Properties["mail"].Value.ToString();
+        using (DirectoryEntry entry = new DirectoryEntry(sSID, null, null, AuthenticationTypes.Secure))
+        {
+          // A missing mail attribute makes Value null. The ToString call then throws, and the catch
+          // returns an empty string, as it does for any other failure such as having no domain.
+          strEmailAdr = entry.Properties["mail"].Value.ToString();
+        }
       }
       catch
       {

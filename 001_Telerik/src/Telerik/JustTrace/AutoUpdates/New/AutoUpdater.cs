@@ -137,6 +137,9 @@ namespace Telerik.JustTrace.AutoUpdates.New
       // All events are posted to this dispatcher. Call this from the UI thread so handlers run
       // there. CheckForUpdates needs this to be set before any handler is attached.
       this.callerDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+      // Set here as well as on the worker, so that a second call made before the worker starts
+      // is refused.
+      this.IsWorking = true;
 
       ThreadPool.QueueUserWorkItem((_) => CheckForUpdates(discardLastCheck));
 
