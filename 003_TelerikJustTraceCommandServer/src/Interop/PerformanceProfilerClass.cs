@@ -21,7 +21,7 @@ namespace Telerik.JustTrace.CommandServer.Interop
         [MethodImpl(MethodImplOptions.InternalCall), DispId(2)]
         public virtual extern int DisableTrace();
 
-        [MethodImpl(MethodImplOptions.InternalCall), DispId(2)]
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(3)]
         public virtual extern int GetSnapshot();
     }
 }
