@@ -142,8 +142,8 @@ namespace Telerik.JustTrace.MessageCompiler
             }
             else if (type.Equals("win:GUID"))
             {
-                // GUID and SID fields are objects that GetQualifiers' extension names. SYSTEMTIME
-                // maps to an empty string, which gives a field with no type name in the output,
+                // GUID and SID fields are objects; GetQualifiers adds the extension that names
+                // them. SYSTEMTIME maps to an empty string, which gives a field with no type name,
                 // and unlisted types give null, which makes the binary test above throw.
                 result = "object";
             }
