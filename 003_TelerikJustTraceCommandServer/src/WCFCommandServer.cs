@@ -121,8 +121,8 @@ namespace Telerik.JustTrace.CommandServer
 					.SetValue("Version", "1.0");
 			});
 
-			Registry.ClassesRoot.CreateSubKey(string.Format(AppIDFormat, typeGuid).ToString())
-				.SetValue(null, (object)progId, RegistryValueKind.String);
+			Registry.ClassesRoot.CreateSubKey(string.Format(AppIDFormat, typeGuid))
+				.SetValue(null, progId, RegistryValueKind.String);
 
 			Registry.ClassesRoot.CreateSubKey(string.Format(@"CLSID\{0}\Implemented Categories\{1}", typeGuid, @"{62C8FE65-4EBB-45e7-B440-6E39B2CDBF29}"));
 
@@ -473,8 +473,7 @@ namespace Telerik.JustTrace.CommandServer
 		/// </summary>
 		int ISamplingCommandServer.EnableSampling()
 		{
-			var retVal = samplingProfiler != null ? samplingProfiler.EnableSampling() : -1;
-			return retVal;
+			return samplingProfiler != null ? samplingProfiler.EnableSampling() : -1;
 		}
 
 		/// <summary>
@@ -482,8 +481,7 @@ namespace Telerik.JustTrace.CommandServer
 		/// </summary>
 		int ISamplingCommandServer.DisableSampling()
 		{
-			var retVal = samplingProfiler != null ? samplingProfiler.DisableSampling() : -1;
-			return retVal;
+			return samplingProfiler != null ? samplingProfiler.DisableSampling() : -1;
 		}
 
 		/// <summary>
@@ -491,8 +489,7 @@ namespace Telerik.JustTrace.CommandServer
 		/// </summary>
 		int ISamplingCommandServer.SendProfiledInformation()
 		{
-			var retVal = samplingProfiler != null ? samplingProfiler.SendProfiledInformation() : -1;
-			return retVal;
+			return samplingProfiler != null ? samplingProfiler.SendProfiledInformation() : -1;
 		}
 
 		/// <summary>
@@ -611,7 +608,7 @@ namespace Telerik.JustTrace.CommandServer
 		{
 			// After the profilee process is terminated (explicitly or expectidly), close the command server process and all the relations.
 			// (do not useless leaving idle processes).
-			var result = CloseCommandServerHelper();
+			CloseCommandServerHelper();
 		}
 
 		#endregion
@@ -623,8 +620,7 @@ namespace Telerik.JustTrace.CommandServer
 		/// </summary>
 		private string GetAvailableEndPoint()
 		{
-            var seed = Guid.NewGuid();
-            return string.Format("net.pipe://localhost/JustTrace/{0}", seed.ToString());
+            return string.Format("net.pipe://localhost/JustTrace/{0}", Guid.NewGuid());
 		}
 
         private string GetUriString(int level, ref string endPoint)
