@@ -66,8 +66,8 @@ namespace Telerik.JustTrace.AutoUpdates
 		        try
 		        {
 		          var window = Window.GetWindow(this);
-		          var outerWindow = ((window.Content as ContentControl).Content as ContentControl);
-		          Updater.CheckForUpdatesAsync(window, outerWindow, true, true);
+		          var checkControl = ((window.Content as ContentControl).Content as ContentControl);
+		          Updater.CheckForUpdatesAsync(window, checkControl, true, true);
 		        }
 		        catch (Exception)
 		        {
@@ -114,8 +114,8 @@ namespace Telerik.JustTrace.AutoUpdates
         {
           var converter = new ImageSourceConverter();
           var icon = (ImageSource)converter.ConvertFrom(iconStream);
-          var wind = Window.GetWindow(this);
-          wind.Icon = icon;
+          var window = Window.GetWindow(this);
+          window.Icon = icon;
         }
 
 			// WPF can raise Loaded again when the control is re-added to the tree, and each time
