@@ -47,8 +47,8 @@ namespace Telerik.JustTrace.MessageCompiler
                         // separate namespace inside each template, not from the manifest's data
                         // list.
                         XNamespace rns                         = XNamespace.Get("ProviderNamespace");
-                        var xml                                = templ.Descendants(rns + "EventData");
-                        var nodes                              = xml.Nodes().Where(n => n.NodeType.Equals(XmlNodeType.Element));
+                        var eventData                          = templ.Descendants(rns + "EventData");
+                        var nodes                              = eventData.Nodes().Where(n => n.NodeType.Equals(XmlNodeType.Element));
                         StringBuilder properties               = new StringBuilder();
                         foreach (var node in nodes)
                         {
